@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace com.evrivo.lib.parametrages.Commons.DataChecker
+{
+    /// <summary>
+    /// Implémenté par l'application : dit quelles entités ne peuvent pas être supprimées
+    /// </summary>
+    public interface IDataChecker<T>
+    {
+        /// <summary>
+        /// Parmi les ids donnés (tous quand null), ceux qui ne doivent pas être supprimés
+        /// </summary>
+        Task<List<string>> GetNonDeletable(List<string>? ids);
+    }
+}
