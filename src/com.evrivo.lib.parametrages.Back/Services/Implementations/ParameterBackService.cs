@@ -64,13 +64,13 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
             List<PropertyEditAttribute> parameterEditAttributes = new();
             foreach (var propertyInfo in typeof(T).GetProperties())
             {
-                ParameterEditAttribute? atts = propertyInfo.GetCustomAttribute<ParameterEditAttribute>();
-                if (atts != null)
+                ParameterEditAttribute? editAttribute = propertyInfo.GetCustomAttribute<ParameterEditAttribute>();
+                if (editAttribute != null)
                 {
                     parameterEditAttributes.Add(new PropertyEditAttribute
                     {
                         PropertyInfo = propertyInfo,
-                        EditAttribute = atts
+                        EditAttribute = editAttribute
                     });
                 }
             }
@@ -91,13 +91,13 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
             var parameterEntities = new ParameterEntitiesData<T>();
             foreach (var entity in entities)
             {
-                var c = new T();
-                c.Id = entity.Id;
+                var data = new T();
+                data.Id = entity.Id;
                 var foreignData = new Dictionary<string, string>();
                 foreach (var editAttribute in parameterEditAttributes)
                 {
                     object? val = editAttribute.PropertyInfo.GetValue(entity);
-                    editAttribute.PropertyInfo.SetValue(c, val);
+                    editAttribute.PropertyInfo.SetValue(data, val);
 
                     if (editAttribute.EditAttribute.EParameterType == EParameterType.ForeignTS || editAttribute.EditAttribute.EParameterType == EParameterType.ForeignTM)
                     {
@@ -106,9 +106,9 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
                         {
                             throw new ParametrableConfigurationException($"Le champ {editAttribute.PropertyInfo.Name} n'a pas été trouvé dans la liste des attributs de {typeof(T)}");
                         }
-                        object val2 = propertyInfo.GetValue(entity);
-                        var fpropertyInfo = val2 != null ? val2.GetType().GetProperties().FirstOrDefault(p => p.Name == editAttribute.EditAttribute.EntityPropertyName) : null;
-                        object? fval = fpropertyInfo != null ? fpropertyInfo.GetValue(val2) : "";
+                        object foreignEntity = propertyInfo.GetValue(entity);
+                        var fpropertyInfo = foreignEntity != null ? foreignEntity.GetType().GetProperties().FirstOrDefault(p => p.Name == editAttribute.EditAttribute.EntityPropertyName) : null;
+                        object? fval = fpropertyInfo != null ? fpropertyInfo.GetValue(foreignEntity) : "";
                         foreignData.Add(editAttribute.EditAttribute.DisplayName, fval != null ? fval.ToString() : "");
                     }
 
@@ -116,7 +116,7 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
                 parameterEntities.Datas.Add(new ParameterEntityData<T>
                 {
                     CanBeDeleted = !cantRemove.Contains(entity.Id),
-                    Data = c,
+                    Data = data,
                     ForeignData = foreignData
                 });
             }
@@ -152,10 +152,10 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
         {
             var all = await _dao.ListAsync(new Specification<T>());
             var ret = new Dictionary<string, string>();
-            PropertyInfo propetyInfo = typeof(T).GetProperty(propertyName) ?? throw new ParametrableConfigurationException($"La propriété {propertyName} n'est pas présente pour l'entitée {typeof(T)}");
+            PropertyInfo propertyInfo = typeof(T).GetProperty(propertyName) ?? throw new ParametrableConfigurationException($"La propriété {propertyName} n'est pas présente pour l'entitée {typeof(T)}");
             foreach (var a in all)
             {
-                ret.Add(a.Id, propetyInfo.GetValue(a)?.ToString() ?? "");
+                ret.Add(a.Id, propertyInfo.GetValue(a)?.ToString() ?? "");
             }
             return ret;
         }
@@ -185,10 +185,10 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
                 return true;
             }
 
-            foreach (KeyValuePair<int, List<PropertyInfo>> groupp in groups)
+            foreach (KeyValuePair<int, List<PropertyInfo>> group in groups)
             {
                 List<T> ret = excepts.ToList();
-                foreach (var uniqueProperty in groupp.Value)
+                foreach (var uniqueProperty in group.Value)
                 {
                     string val = uniqueProperty.GetValue(data)?.ToString() ?? "";
                     ret = ret.Where(e => (uniqueProperty.GetValue(e)?.ToString() ?? "") == val).ToList();
@@ -228,19 +228,19 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
             var props = type.GetProperties().Where(p => p.GetCustomAttributes<ParameterEditAttribute>().Any());
             foreach (var p in props)
             {
-                ParameterEditAttribute? atts = p?.GetCustomAttribute<ParameterEditAttribute>();
-                if (atts != null)
+                ParameterEditAttribute? editAttribute = p?.GetCustomAttribute<ParameterEditAttribute>();
+                if (editAttribute != null)
                 {
                     ParameterDocTypeAttribute? docType = p?.GetCustomAttribute<ParameterDocTypeAttribute>();
                     var docTypes = docType != null ? string.Join(",", docType.Types) : "*";
                     var required = p?.GetCustomAttribute<ParameterRequiredAttribute>() != null;
                     parameterHeader.EntityHeaders.Add(new ParameterHeaderData.ParameterHeaderColumn
                     {
-                        EParameterDisplayType = atts.EParameterDisplayType,
-                        EParameterType = atts.EParameterType,
-                        Name = atts.DisplayName,
+                        EParameterDisplayType = editAttribute.EParameterDisplayType,
+                        EParameterType = editAttribute.EParameterType,
+                        Name = editAttribute.DisplayName,
                         PropertyName = p.Name,
-                        EntityAttributeName = atts.EntityAttributeName,
+                        EntityAttributeName = editAttribute.EntityAttributeName,
                         IsRequired = required,
                         DocTypes = docTypes
                     });
@@ -277,7 +277,7 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
 
             try
             {
-                T? ctrl = default;
+                T? existing = default;
                 if (data.Id != null)
                 {
                     IReadService readService = scope.ServiceProvider.GetService(new T().GetReadServiceType()) as IReadService;
@@ -285,10 +285,10 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
                     {
                         throw new Exception("Service " + new T().GetReadServiceType().FullName + " non trouvé ");
                     }
-                    ctrl = (await readService.Read<T>(new T { Id = data.Id }, identifiant)).FirstOrDefault();
+                    existing = (await readService.Read<T>(new T { Id = data.Id }, identifiant)).FirstOrDefault();
                 }
 
-                if (ctrl == null)
+                if (existing == null)
                 {
                     if (typeof(T).GetCustomAttribute<ParameterAddAttribute>() == null)
                     {
@@ -324,12 +324,12 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
                         {
                             continue;
                         }
-                        p.SetValue(ctrl, val);
+                        p.SetValue(existing, val);
                     }
                     try
                     {
                         IUpdateService? updateService = scope.ServiceProvider.GetService(new T().GetUpdateServiceType()) as IUpdateService ?? throw new Exception("Service " + new T().GetUpdateServiceType().FullName + " non trouvé ");
-                        CRUDResult result = await updateService.Update(ctrl, data, identifiant);
+                        CRUDResult result = await updateService.Update(existing, data, identifiant);
                         if (!result.Succeed)
                         {
                             throw new Exception(result.ErrorDetails);
