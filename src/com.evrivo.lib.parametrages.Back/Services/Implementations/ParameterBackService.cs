@@ -28,7 +28,7 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
 
         public ParameterBackService(IDao dao, IServiceProvider serviceProvider)
         {
-            this._dao = dao;
+            _dao = dao;
             _serviceProvider = serviceProvider;
         }
 
@@ -133,22 +133,21 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
         }
         public async Task<Dictionary<string, string>?> GetSelectValues<T>(string displayName, ClaimsPrincipal? identifiant = null) where T : class, IParametrable, new()
         {
-            Type type = typeof(T);
-            ParameterEditAttribute? editAttribute = type.GetProperties()
+            ParameterEditAttribute? editAttribute = typeof(T).GetProperties()
                 .SelectMany(att => att.GetCustomAttributes<ParameterEditAttribute>())
                 .FirstOrDefault(p => p.DisplayName == displayName);
             if (editAttribute == null)
             {
                 throw new ParametrableConfigurationException($"La propriété avec le displayName {displayName} n'est pas présente pour l'entitée {typeof(T)}");
             }
-            Type entityPropertyType = type.GetProperty(editAttribute.EntityAttributeName).PropertyType;
+            Type entityPropertyType = typeof(T).GetProperty(editAttribute.EntityAttributeName).PropertyType;
 
             MethodInfo methodInfo = GetGenericMethodInfo(entityPropertyType, "GetSelectValues2", new Type[] { typeof(string), typeof(ClaimsPrincipal) });
             Task? task = methodInfo.Invoke(this, new object[] { editAttribute.EntityPropertyName, identifiant! }) as Task;
             await task;
             return task.GetType().GetProperty("Result").GetValue(task) as Dictionary<string, string>;
         }
-        public async Task<Dictionary<string, string>?> GetSelectValues2<T>(string propertyName, ClaimsPrincipal? identifiant = null) where T : class, Nabu.Data.Models.IEntity, new()
+        public async Task<Dictionary<string, string>?> GetSelectValues2<T>(string propertyName, ClaimsPrincipal? identifiant = null) where T : class, IEntity, new()
         {
             var all = await _dao.ListAsync(new Specification<T>());
             var ret = new Dictionary<string, string>();
@@ -296,7 +295,7 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
                     }
                     if (string.IsNullOrEmpty(data.Id))
                     {
-                        data.Id = System.Guid.NewGuid().ToString();
+                        data.Id = Guid.NewGuid().ToString();
                     }
                     try
                     {
@@ -314,11 +313,10 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
                 }
                 else
                 {
-                    Type t = typeof(T);
-                    var properties = GetParameterHeader(t).EntityHeaders;
+                    var properties = GetParameterHeader(typeof(T)).EntityHeaders;
                     foreach (var property in properties)
                     {
-                        PropertyInfo? p = t.GetProperty(property.PropertyName);
+                        PropertyInfo? p = typeof(T).GetProperty(property.PropertyName);
                         object? val = p?.GetValue(data);
                         if (p == null)
                         {
@@ -381,7 +379,7 @@ namespace com.evrivo.lib.parametrages.Back.Services.Implementations
                     throw new Exception(result.ErrorDetails);
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 throw new ParametrableDatabaseException(e);
             }
